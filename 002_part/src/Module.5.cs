@@ -1,0 +1,11 @@
+using System.Data.Common;
+using System.Data.OleDb;
+using System.Reflection;
+using System.Runtime.InteropServices;
+using Microsoft.AnalysisServices;
+
+internal static unsafe partial class Module
+{
+[System.Runtime.InteropServices.DllImport("", CallingConvention = System.Runtime.InteropServices.CallingConvention.ThisCall)]
+static extern std.bv* vz(std.bv* self, std.bv* other);
+}

@@ -1,0 +1,14 @@
+using System.Data.Common;
+using System.Data.OleDb;
+using System.Reflection;
+using System.Runtime.InteropServices;
+using Microsoft.AnalysisServices;
+
+internal static unsafe partial class Module
+{
+/// <summary>
+/// Tears down a message literal; DestroyMessageInstance and DeleteMessageInstance both call it.
+/// </summary>
+[System.Runtime.InteropServices.DllImport("", CallingConvention = System.Runtime.InteropServices.CallingConvention.ThisCall)]
+static extern void wb(VALNEVIAMessageLiteral* self);
+}
