@@ -30,15 +30,11 @@ namespace tablelist
 				while (enu.MoveNext())
 				{
 					mdl = ((Model)(enu.Current));
-					// ObjTst compares Logical with the text-compare flag; case 0 means equal to
+					// ObjTst compares Logical with false; case 0 means equal to
 					// false, so only physical models are listed.
-					switch (Microsoft.VisualBasic.CompilerServices.ObjectType.ObjTst(mdl.Logical, true, false))
+					switch (Microsoft.VisualBasic.CompilerServices.ObjectType.ObjTst(mdl.Logical, false, false))
 					{
 						case 0:
-							// This resets mdl to the diagram's active model, so DoList lists the
-							// active model once per physical model, not the model found by the
-							// loop.
-							mdl = ((Model)(diagm.ActiveModel()));
 							DoList();
 							continue;
 					}

@@ -10,31 +10,31 @@ internal static unsafe partial class Module
 /// Returns the pointer it is given, so callers use the result in place of the raw block from the
 /// allocator.
 /// </summary>
-[System.Runtime.InteropServices.DllImport("", CallingConvention = System.Runtime.InteropServices.CallingConvention.ThisCall)]
+[System.Runtime.InteropServices.DllImport("native", CallingConvention = System.Runtime.InteropServices.CallingConvention.ThisCall)]
 static extern cMsSqlRsClient* qs(cMsSqlRsClient* self);
 
 /// <summary>
 /// Stores host, database, login and password for a later connection; all four strings are passed by
 /// pointer.
 /// </summary>
-[System.Runtime.InteropServices.DllImport("", CallingConvention = System.Runtime.InteropServices.CallingConvention.ThisCall)]
+[System.Runtime.InteropServices.DllImport("native", CallingConvention = System.Runtime.InteropServices.CallingConvention.ThisCall)]
 static extern void vr(cMsSqlRsClient* self, VALNEVIAString* host, VALNEVIAString* dataBase, VALNEVIAString* login, VALNEVIAString* password);
 
-[System.Runtime.InteropServices.DllImport("", CallingConvention = System.Runtime.InteropServices.CallingConvention.ThisCall)]
+[System.Runtime.InteropServices.DllImport("native", CallingConvention = System.Runtime.InteropServices.CallingConvention.ThisCall)]
 static extern void vs(cMsSqlRsClient* self);
 
 /// <summary>
 /// Fills the vector with the items found under the path.
 /// </summary>
-[System.Runtime.InteropServices.DllImport("", CallingConvention = System.Runtime.InteropServices.CallingConvention.ThisCall)]
+[System.Runtime.InteropServices.DllImport("native", CallingConvention = System.Runtime.InteropServices.CallingConvention.ThisCall)]
 static extern void vt(cMsSqlRsClient* self, VALNEVIAVector* items, VALNEVIAString* path);
 
 /// <summary>
 /// Reports the item type for the path, using the enum shared by the three client kinds.
 /// </summary>
-[System.Runtime.InteropServices.DllImport("", CallingConvention = System.Runtime.InteropServices.CallingConvention.ThisCall)]
+[System.Runtime.InteropServices.DllImport("native", CallingConvention = System.Runtime.InteropServices.CallingConvention.ThisCall)]
 static extern cMsSqlApiClient.tItemType vu(cMsSqlRsClient* self, VALNEVIAString* path);
 
-[System.Runtime.InteropServices.DllImport("", CallingConvention = System.Runtime.InteropServices.CallingConvention.ThisCall)]
+[System.Runtime.InteropServices.DllImport("native", CallingConvention = System.Runtime.InteropServices.CallingConvention.ThisCall)]
 static extern void vv(cMsSqlRsClient* self, VALNEVIAString* path, VALNEVIAString* result);
 }

@@ -6,15 +6,15 @@ using Microsoft.AnalysisServices;
 
 internal static unsafe partial class Module
 {
-[System.Runtime.InteropServices.DllImport("", CallingConvention = System.Runtime.InteropServices.CallingConvention.ThisCall)]
+[System.Runtime.InteropServices.DllImport("native", CallingConvention = System.Runtime.InteropServices.CallingConvention.ThisCall)]
 static extern std.an* vw(std.an* self, std.an* other);
 
-[System.Runtime.InteropServices.DllImport("", CallingConvention = System.Runtime.InteropServices.CallingConvention.ThisCall)]
+[System.Runtime.InteropServices.DllImport("native", CallingConvention = System.Runtime.InteropServices.CallingConvention.ThisCall)]
 static extern void vx(std.an* self);
 
 /// <summary>
 /// Returns the text pointer that LogicErrorWhat and RuntimeErrorWhat hand back.
 /// </summary>
-[System.Runtime.InteropServices.DllImport("", CallingConvention = System.Runtime.InteropServices.CallingConvention.ThisCall)]
+[System.Runtime.InteropServices.DllImport("native", CallingConvention = System.Runtime.InteropServices.CallingConvention.ThisCall)]
 static extern sbyte* vy(std.an* self);
 }

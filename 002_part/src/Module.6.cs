@@ -6,6 +6,6 @@ using Microsoft.AnalysisServices;
 
 internal static unsafe partial class Module
 {
-[System.Runtime.InteropServices.DllImport("", CallingConvention = System.Runtime.InteropServices.CallingConvention.ThisCall)]
+[System.Runtime.InteropServices.DllImport("native", CallingConvention = System.Runtime.InteropServices.CallingConvention.ThisCall)]
 static extern std.cd* wa(std.cd* self, std.cd* other);
 }

@@ -9,6 +9,6 @@ internal static unsafe partial class Module
 /// <summary>
 /// Tears down a message literal; DestroyMessageInstance and DeleteMessageInstance both call it.
 /// </summary>
-[System.Runtime.InteropServices.DllImport("", CallingConvention = System.Runtime.InteropServices.CallingConvention.ThisCall)]
+[System.Runtime.InteropServices.DllImport("native", CallingConvention = System.Runtime.InteropServices.CallingConvention.ThisCall)]
 static extern void wb(VALNEVIAMessageLiteral* self);
 }

@@ -6,15 +6,15 @@ using Microsoft.AnalysisServices;
 
 internal static unsafe partial class Module
 {
-[System.Runtime.InteropServices.DllImport("", CallingConvention = System.Runtime.InteropServices.CallingConvention.ThisCall)]
+[System.Runtime.InteropServices.DllImport("native", CallingConvention = System.Runtime.InteropServices.CallingConvention.ThisCall)]
 static extern VALNEVIAString* wc(MSCLT* self);
 
-[System.Runtime.InteropServices.DllImport("", CallingConvention = System.Runtime.InteropServices.CallingConvention.ThisCall)]
+[System.Runtime.InteropServices.DllImport("native", CallingConvention = System.Runtime.InteropServices.CallingConvention.ThisCall)]
 static extern VALNEVIATextLiteral** wd(MSCLT* self);
 
 /// <summary>
 /// Takes a message instance together with the text for it.
 /// </summary>
-[System.Runtime.InteropServices.DllImport("", CallingConvention = System.Runtime.InteropServices.CallingConvention.ThisCall)]
+[System.Runtime.InteropServices.DllImport("native", CallingConvention = System.Runtime.InteropServices.CallingConvention.ThisCall)]
 static extern void we(MSCLT.MessageInstance_String* self, VALNEVIAString* text);
 }

@@ -52,183 +52,183 @@ internal static delegate*<void>* __onexitbegin_app_domain;
 [System.Runtime.CompilerServices.FixedAddressValueType]
 internal static delegate*<void>* __onexitend_app_domain;
 
-[System.Runtime.InteropServices.DllImport("", CallingConvention = System.Runtime.InteropServices.CallingConvention.Cdecl)]
+[System.Runtime.InteropServices.DllImport("native", CallingConvention = System.Runtime.InteropServices.CallingConvention.Cdecl)]
 static extern unsafe void* _getFiberPtrId();
 
-[System.Runtime.InteropServices.DllImport("", CallingConvention = System.Runtime.InteropServices.CallingConvention.Cdecl)]
+[System.Runtime.InteropServices.DllImport("native", CallingConvention = System.Runtime.InteropServices.CallingConvention.Cdecl)]
 static extern void _amsg_exit(int code);
 
-[System.Runtime.InteropServices.DllImport("", CallingConvention = System.Runtime.InteropServices.CallingConvention.Cdecl)]
+[System.Runtime.InteropServices.DllImport("native", CallingConvention = System.Runtime.InteropServices.CallingConvention.Cdecl)]
 static extern void* @new(uint size);
 
-[System.Runtime.InteropServices.DllImport("", CallingConvention = System.Runtime.InteropServices.CallingConvention.Cdecl)]
+[System.Runtime.InteropServices.DllImport("native", CallingConvention = System.Runtime.InteropServices.CallingConvention.Cdecl)]
 static extern unsafe int wcscat_s(char* destination, uint size, char* source);
 
-[System.Runtime.InteropServices.DllImport("", CallingConvention = System.Runtime.InteropServices.CallingConvention.Cdecl)]
+[System.Runtime.InteropServices.DllImport("native", CallingConvention = System.Runtime.InteropServices.CallingConvention.Cdecl)]
 static extern unsafe int __CxxQueryExceptionSize();
 
-[System.Runtime.InteropServices.DllImport("", CallingConvention = System.Runtime.InteropServices.CallingConvention.Cdecl)]
+[System.Runtime.InteropServices.DllImport("native", CallingConvention = System.Runtime.InteropServices.CallingConvention.Cdecl)]
 static extern unsafe int __CxxDetectRethrow(void* exceptionPointers);
 
-[System.Runtime.InteropServices.DllImport("", CallingConvention = System.Runtime.InteropServices.CallingConvention.Cdecl)]
+[System.Runtime.InteropServices.DllImport("native", CallingConvention = System.Runtime.InteropServices.CallingConvention.Cdecl)]
 static extern unsafe int __FrameUnwindFilter(_EXCEPTION_POINTERS* exceptionPointers);
 
-[System.Runtime.InteropServices.DllImport("", CallingConvention = System.Runtime.InteropServices.CallingConvention.Cdecl)]
+[System.Runtime.InteropServices.DllImport("native", CallingConvention = System.Runtime.InteropServices.CallingConvention.Cdecl)]
 static extern unsafe void __CxxUnregisterExceptionObject(void* frameInfo, int result);
 
-[System.Runtime.InteropServices.DllImport("", CallingConvention = System.Runtime.InteropServices.CallingConvention.Cdecl)]
+[System.Runtime.InteropServices.DllImport("native", CallingConvention = System.Runtime.InteropServices.CallingConvention.Cdecl)]
 static extern unsafe int __CxxRegisterExceptionObject(void* exceptionPointers, void* frameInfo);
 
-[System.Runtime.InteropServices.DllImport("", CallingConvention = System.Runtime.InteropServices.CallingConvention.Cdecl)]
+[System.Runtime.InteropServices.DllImport("native", CallingConvention = System.Runtime.InteropServices.CallingConvention.Cdecl)]
 static extern unsafe void delete(void* pointer);
 
-[System.Runtime.InteropServices.DllImport("", CallingConvention = System.Runtime.InteropServices.CallingConvention.Cdecl)]
+[System.Runtime.InteropServices.DllImport("native", CallingConvention = System.Runtime.InteropServices.CallingConvention.Cdecl)]
 static extern int _purecall();
 
-[System.Runtime.InteropServices.DllImport("", CallingConvention = System.Runtime.InteropServices.CallingConvention.Cdecl)]
+[System.Runtime.InteropServices.DllImport("native", CallingConvention = System.Runtime.InteropServices.CallingConvention.Cdecl)]
 static extern unsafe int __CxxExceptionFilter(void* exception, void* type, int adjectives, void* buffer);
 
-[System.Runtime.InteropServices.DllImport("", CallingConvention = System.Runtime.InteropServices.CallingConvention.Cdecl)]
+[System.Runtime.InteropServices.DllImport("native", CallingConvention = System.Runtime.InteropServices.CallingConvention.Cdecl)]
 static extern void __security_init_cookie();
 
-[System.Runtime.InteropServices.DllImport("", CallingConvention = System.Runtime.InteropServices.CallingConvention.Cdecl)]
+[System.Runtime.InteropServices.DllImport("native", CallingConvention = System.Runtime.InteropServices.CallingConvention.Cdecl)]
 static extern void _cexit();
 
-[System.Runtime.InteropServices.DllImport("", CallingConvention = System.Runtime.InteropServices.CallingConvention.Cdecl)]
+[System.Runtime.InteropServices.DllImport("native", CallingConvention = System.Runtime.InteropServices.CallingConvention.Cdecl)]
 static extern void terminate();
 
-[System.Runtime.InteropServices.DllImport("", CallingConvention = System.Runtime.InteropServices.CallingConvention.Cdecl)]
+[System.Runtime.InteropServices.DllImport("native", CallingConvention = System.Runtime.InteropServices.CallingConvention.Cdecl)]
 static extern unsafe void wg(void* pointer);
 
-[System.Runtime.InteropServices.DllImport("", CallingConvention = System.Runtime.InteropServices.CallingConvention.Cdecl)]
+[System.Runtime.InteropServices.DllImport("native", CallingConvention = System.Runtime.InteropServices.CallingConvention.Cdecl)]
 static extern unsafe void* _encode_pointer(void* pointer);
 
-[System.Runtime.InteropServices.DllImport("", CallingConvention = System.Runtime.InteropServices.CallingConvention.Cdecl)]
+[System.Runtime.InteropServices.DllImport("native", CallingConvention = System.Runtime.InteropServices.CallingConvention.Cdecl)]
 static extern unsafe void* _decode_pointer(void* pointer);
 
-[System.Runtime.InteropServices.DllImport("", CallingConvention = System.Runtime.InteropServices.CallingConvention.Cdecl)]
+[System.Runtime.InteropServices.DllImport("native", CallingConvention = System.Runtime.InteropServices.CallingConvention.Cdecl)]
 static extern unsafe void* _encoded_null();
 
 /// <summary>
 /// Uses StdCall, not the Cdecl of the runtime helpers above it.
 /// </summary>
-[System.Runtime.InteropServices.DllImport("", CallingConvention = System.Runtime.InteropServices.CallingConvention.StdCall)]
+[System.Runtime.InteropServices.DllImport("native", CallingConvention = System.Runtime.InteropServices.CallingConvention.StdCall)]
 static extern unsafe void _CxxThrowException(void* exception, _s__ThrowInfo* throwInfo);
 
 /// <summary>
 /// CheckError and CopyVariant call this only with a negative HRESULT.
 /// </summary>
-[System.Runtime.InteropServices.DllImport("", CallingConvention = System.Runtime.InteropServices.CallingConvention.StdCall)]
+[System.Runtime.InteropServices.DllImport("native", CallingConvention = System.Runtime.InteropServices.CallingConvention.StdCall)]
 static extern void _com_issue_error(int hr);
 
-[System.Runtime.InteropServices.DllImport("", CallingConvention = System.Runtime.InteropServices.CallingConvention.Cdecl)]
+[System.Runtime.InteropServices.DllImport("native", CallingConvention = System.Runtime.InteropServices.CallingConvention.Cdecl)]
 static extern void ut(string message, Exception innerException);
 
-[System.Runtime.InteropServices.DllImport("", CallingConvention = System.Runtime.InteropServices.CallingConvention.Cdecl)]
+[System.Runtime.InteropServices.DllImport("native", CallingConvention = System.Runtime.InteropServices.CallingConvention.Cdecl)]
 static extern void ut(string message);
 
-[System.Runtime.InteropServices.DllImport("", CallingConvention = System.Runtime.InteropServices.CallingConvention.Cdecl)]
+[System.Runtime.InteropServices.DllImport("native", CallingConvention = System.Runtime.InteropServices.CallingConvention.Cdecl)]
 static extern void uu();
 
-[System.Runtime.InteropServices.DllImport("", CallingConvention = System.Runtime.InteropServices.CallingConvention.Cdecl)]
+[System.Runtime.InteropServices.DllImport("native", CallingConvention = System.Runtime.InteropServices.CallingConvention.Cdecl)]
 static extern void uv(Exception innerException, Exception nestedException);
 
-[System.Runtime.InteropServices.DllImport("", CallingConvention = System.Runtime.InteropServices.CallingConvention.Cdecl)]
+[System.Runtime.InteropServices.DllImport("native", CallingConvention = System.Runtime.InteropServices.CallingConvention.Cdecl)]
 static extern void uw(EventHandler handler);
 
-[System.Runtime.InteropServices.DllImport("", CallingConvention = System.Runtime.InteropServices.CallingConvention.ThisCall)]
+[System.Runtime.InteropServices.DllImport("native", CallingConvention = System.Runtime.InteropServices.CallingConvention.ThisCall)]
 [return: MarshalAs(UnmanagedType.U1)]
 static extern bool uy(VALNEVIAString* self, VALNEVIAString* other);
 
-[System.Runtime.InteropServices.DllImport("", CallingConvention = System.Runtime.InteropServices.CallingConvention.ThisCall)]
+[System.Runtime.InteropServices.DllImport("native", CallingConvention = System.Runtime.InteropServices.CallingConvention.ThisCall)]
 static extern uint uz(VALNEVIAString* self);
 
-[System.Runtime.InteropServices.DllImport("", CallingConvention = System.Runtime.InteropServices.CallingConvention.StdCall)]
+[System.Runtime.InteropServices.DllImport("native", CallingConvention = System.Runtime.InteropServices.CallingConvention.StdCall)]
 static extern unsafe void* GetProcessHeap();
 
-[System.Runtime.InteropServices.DllImport("", CallingConvention = System.Runtime.InteropServices.CallingConvention.StdCall)]
+[System.Runtime.InteropServices.DllImport("native", CallingConvention = System.Runtime.InteropServices.CallingConvention.StdCall)]
 static extern int HeapFree(void* heap, uint flags, void* memory);
 
-[System.Runtime.InteropServices.DllImport("", CallingConvention = System.Runtime.InteropServices.CallingConvention.StdCall)]
+[System.Runtime.InteropServices.DllImport("native", CallingConvention = System.Runtime.InteropServices.CallingConvention.StdCall)]
 static extern int InterlockedIncrement(int* addend);
 
-[System.Runtime.InteropServices.DllImport("", CallingConvention = System.Runtime.InteropServices.CallingConvention.StdCall)]
+[System.Runtime.InteropServices.DllImport("native", CallingConvention = System.Runtime.InteropServices.CallingConvention.StdCall)]
 static extern int FreeLibrary(HINSTANCE__* module);
 
-[System.Runtime.InteropServices.DllImport("", CallingConvention = System.Runtime.InteropServices.CallingConvention.StdCall)]
+[System.Runtime.InteropServices.DllImport("native", CallingConvention = System.Runtime.InteropServices.CallingConvention.StdCall)]
 static extern HINSTANCE__* LoadLibraryW(char* fileName);
 
-[System.Runtime.InteropServices.DllImport("", CallingConvention = System.Runtime.InteropServices.CallingConvention.StdCall)]
+[System.Runtime.InteropServices.DllImport("native", CallingConvention = System.Runtime.InteropServices.CallingConvention.StdCall)]
 static extern int RegQueryValueW(HKEY__* key, char* subKey, char* data, int* size);
 
-[System.Runtime.InteropServices.DllImport("", CallingConvention = System.Runtime.InteropServices.CallingConvention.StdCall)]
+[System.Runtime.InteropServices.DllImport("native", CallingConvention = System.Runtime.InteropServices.CallingConvention.StdCall)]
 static extern unsafe void VariantInit(tagVARIANT* variant);
 
-[System.Runtime.InteropServices.DllImport("", CallingConvention = System.Runtime.InteropServices.CallingConvention.StdCall)]
+[System.Runtime.InteropServices.DllImport("native", CallingConvention = System.Runtime.InteropServices.CallingConvention.StdCall)]
 static extern unsafe int VariantCopy(tagVARIANT* destination, tagVARIANT* source);
 
-[System.Runtime.InteropServices.DllImport("", CallingConvention = System.Runtime.InteropServices.CallingConvention.StdCall)]
+[System.Runtime.InteropServices.DllImport("native", CallingConvention = System.Runtime.InteropServices.CallingConvention.StdCall)]
 static extern void SetLastError(uint errorCode);
 
-[System.Runtime.InteropServices.DllImport("", CallingConvention = System.Runtime.InteropServices.CallingConvention.StdCall)]
+[System.Runtime.InteropServices.DllImport("native", CallingConvention = System.Runtime.InteropServices.CallingConvention.StdCall)]
 static extern void Sleep(uint milliseconds);
 
-[System.Runtime.InteropServices.DllImport("", CallingConvention = System.Runtime.InteropServices.CallingConvention.ThisCall)]
+[System.Runtime.InteropServices.DllImport("native", CallingConvention = System.Runtime.InteropServices.CallingConvention.ThisCall)]
 [return: MarshalAs(UnmanagedType.U1)]
 static extern unsafe bool va(VALNEVIAString* self);
 
-[System.Runtime.InteropServices.DllImport("", CallingConvention = System.Runtime.InteropServices.CallingConvention.ThisCall)]
+[System.Runtime.InteropServices.DllImport("native", CallingConvention = System.Runtime.InteropServices.CallingConvention.ThisCall)]
 static extern unsafe VALNEVIAString* vb(VALNEVIAString* self, VALNEVIAString* other);
 
-[System.Runtime.InteropServices.DllImport("", CallingConvention = System.Runtime.InteropServices.CallingConvention.ThisCall)]
+[System.Runtime.InteropServices.DllImport("native", CallingConvention = System.Runtime.InteropServices.CallingConvention.ThisCall)]
 static extern VALNEVIAString* vb(VALNEVIAString* self, int value);
 
-[System.Runtime.InteropServices.DllImport("", CallingConvention = System.Runtime.InteropServices.CallingConvention.ThisCall)]
+[System.Runtime.InteropServices.DllImport("native", CallingConvention = System.Runtime.InteropServices.CallingConvention.ThisCall)]
 static extern VALNEVIAString* vb(VALNEVIAString* self, [MarshalAs(UnmanagedType.U2)] char value);
 
-[System.Runtime.InteropServices.DllImport("", CallingConvention = System.Runtime.InteropServices.CallingConvention.ThisCall)]
+[System.Runtime.InteropServices.DllImport("native", CallingConvention = System.Runtime.InteropServices.CallingConvention.ThisCall)]
 static extern VALNEVIAString* vb(VALNEVIAString* self);
 
-[System.Runtime.InteropServices.DllImport("", CallingConvention = System.Runtime.InteropServices.CallingConvention.ThisCall)]
+[System.Runtime.InteropServices.DllImport("native", CallingConvention = System.Runtime.InteropServices.CallingConvention.ThisCall)]
 static extern VALNEVIADate* wf(VALNEVIADate* self, VALNEVIAString* text, [MarshalAs(UnmanagedType.U1)] bool flag);
 
-[System.Runtime.InteropServices.DllImport("", CallingConvention = System.Runtime.InteropServices.CallingConvention.ThisCall)]
+[System.Runtime.InteropServices.DllImport("native", CallingConvention = System.Runtime.InteropServices.CallingConvention.ThisCall)]
 static extern void wh(VALNEVIAParameterizedTextLiteral* self, VALNEVIAString* text, MIRDOMElement* element);
 
-[System.Runtime.InteropServices.DllImport("", CallingConvention = System.Runtime.InteropServices.CallingConvention.ThisCall)]
+[System.Runtime.InteropServices.DllImport("native", CallingConvention = System.Runtime.InteropServices.CallingConvention.ThisCall)]
 static extern VALNEVIATextLiteralsCollection* vf(VALNEVIATextLiteralsCollection* self);
 
-[System.Runtime.InteropServices.DllImport("", CallingConvention = System.Runtime.InteropServices.CallingConvention.ThisCall)]
+[System.Runtime.InteropServices.DllImport("native", CallingConvention = System.Runtime.InteropServices.CallingConvention.ThisCall)]
 static extern unsafe std.exception* wi(std.exception* self, std.exception* other);
 
-[System.Runtime.InteropServices.DllImport("", CallingConvention = System.Runtime.InteropServices.CallingConvention.ThisCall)]
+[System.Runtime.InteropServices.DllImport("native", CallingConvention = System.Runtime.InteropServices.CallingConvention.ThisCall)]
 static extern void wj(std.exception* self);
 
-[System.Runtime.InteropServices.DllImport("", CallingConvention = System.Runtime.InteropServices.CallingConvention.ThisCall)]
+[System.Runtime.InteropServices.DllImport("native", CallingConvention = System.Runtime.InteropServices.CallingConvention.ThisCall)]
 static extern unsafe sbyte* wk(std.exception* self);
 
-[System.Runtime.InteropServices.DllImport("", CallingConvention = System.Runtime.InteropServices.CallingConvention.ThisCall)]
+[System.Runtime.InteropServices.DllImport("native", CallingConvention = System.Runtime.InteropServices.CallingConvention.ThisCall)]
 static extern unsafe void wl(VALNEVIAString* self, VALNEVIAString* other);
 
-[System.Runtime.InteropServices.DllImport("", CallingConvention = System.Runtime.InteropServices.CallingConvention.ThisCall)]
+[System.Runtime.InteropServices.DllImport("native", CallingConvention = System.Runtime.InteropServices.CallingConvention.ThisCall)]
 static extern void wm(VALNEVIAString* self);
 
-[System.Runtime.InteropServices.DllImport("", CallingConvention = System.Runtime.InteropServices.CallingConvention.ThisCall)]
+[System.Runtime.InteropServices.DllImport("native", CallingConvention = System.Runtime.InteropServices.CallingConvention.ThisCall)]
 static extern unsafe char* wn(VALNEVIAString* self);
 
-[System.Runtime.InteropServices.DllImport("", CallingConvention = System.Runtime.InteropServices.CallingConvention.ThisCall)]
+[System.Runtime.InteropServices.DllImport("native", CallingConvention = System.Runtime.InteropServices.CallingConvention.ThisCall)]
 static extern int wo(VALNEVIAString* self, VALNEVIAString* other, uint offset);
 
-[System.Runtime.InteropServices.DllImport("", CallingConvention = System.Runtime.InteropServices.CallingConvention.ThisCall)]
+[System.Runtime.InteropServices.DllImport("native", CallingConvention = System.Runtime.InteropServices.CallingConvention.ThisCall)]
 static extern VALNEVIAString* wp(VALNEVIAString* self, VALNEVIAString* result, uint offset, uint count);
 
-[System.Runtime.InteropServices.DllImport("", CallingConvention = System.Runtime.InteropServices.CallingConvention.ThisCall)]
+[System.Runtime.InteropServices.DllImport("native", CallingConvention = System.Runtime.InteropServices.CallingConvention.ThisCall)]
 static extern VALNEVIAException* wq(VALNEVIAException* self, VALNEVIAException* other);
 
-[System.Runtime.InteropServices.DllImport("", CallingConvention = System.Runtime.InteropServices.CallingConvention.ThisCall)]
+[System.Runtime.InteropServices.DllImport("native", CallingConvention = System.Runtime.InteropServices.CallingConvention.ThisCall)]
 static extern VALNEVIAException* wq(VALNEVIAException* self, VALNEVIAString* message);
 
-[System.Runtime.InteropServices.DllImport("", CallingConvention = System.Runtime.InteropServices.CallingConvention.ThisCall)]
+[System.Runtime.InteropServices.DllImport("native", CallingConvention = System.Runtime.InteropServices.CallingConvention.ThisCall)]
 static extern void wr(VALNEVIAException* self);
 
 [return: MarshalAs(UnmanagedType.U1)]
@@ -576,7 +576,7 @@ internal static unsafe System.ValueType GetObjectRootValue(b.j* self)
     if (pointer != 0)
     {
         IntPtr handle = new IntPtr(pointer);
-        return (System.ValueType) GCHandle.FromIntPtr(handle);
+        return (System.ValueType) GCHandle.FromIntPtr(handle).Target;
     }
     return null;
 }

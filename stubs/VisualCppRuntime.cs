@@ -1,0 +1,343 @@
+// Stand-in for what the Visual C++ runtime and Windows give a mixed-mode C++ module: their native
+// types, laid out as for x86, and the runtime's module support (start-up, exit lists, object roots),
+// compiled into the same partial class Module. Only what 002_part uses.
+using System;
+using System.Runtime.InteropServices;
+using System.Threading;
+
+namespace b
+{
+    internal static class Progress
+    {
+        internal enum State
+        {
+            NotStarted
+        }
+    }
+
+    /// <summary>
+    /// An object root: a 4-byte slot holding a GCHandle.
+    /// </summary>
+    [StructLayout(LayoutKind.Sequential, Size = 4)]
+    internal struct j
+    {
+    }
+
+    /// <summary>
+    /// Begins with an f, the string root that holds the message of a failed start-up.
+    /// </summary>
+    [StructLayout(LayoutKind.Sequential, Size = 4)]
+    internal struct LanguageSupport
+    {
+    }
+
+    internal class ThisModule
+    {
+    }
+}
+
+namespace std
+{
+    /// <summary>
+    /// A string; its text pointer sits in its first slot.
+    /// </summary>
+    [StructLayout(LayoutKind.Sequential, Size = 28)]
+    internal struct an
+    {
+    }
+
+    [StructLayout(LayoutKind.Sequential, Size = 1)]
+    internal struct bv
+    {
+    }
+
+    [StructLayout(LayoutKind.Sequential, Size = 1)]
+    internal struct cd
+    {
+    }
+
+    [StructLayout(LayoutKind.Sequential, Size = 12)]
+    internal struct exception
+    {
+    }
+
+    /// <summary>
+    /// An exception, then its message, an an, at 12.
+    /// </summary>
+    [StructLayout(LayoutKind.Sequential, Size = 40)]
+    internal struct logic_error
+    {
+    }
+
+    [StructLayout(LayoutKind.Sequential, Size = 40)]
+    internal struct runtime_error
+    {
+    }
+}
+
+/// <summary>
+/// A string root: a 4-byte slot holding a GCHandle.
+/// </summary>
+[StructLayout(LayoutKind.Sequential, Size = 4)]
+internal struct f
+{
+}
+
+/// <summary>
+/// Holds a Data_t pointer.
+/// </summary>
+[StructLayout(LayoutKind.Sequential, Size = 4)]
+internal struct _bstr_t
+{
+    /// <summary>
+    /// The wide text, the narrow text, then the reference count at 8.
+    /// </summary>
+    [StructLayout(LayoutKind.Sequential, Size = 12)]
+    internal struct Data_t
+    {
+    }
+}
+
+[StructLayout(LayoutKind.Sequential, Size = 16)]
+internal struct _variant_t
+{
+}
+
+[StructLayout(LayoutKind.Sequential, Size = 16)]
+internal struct tagVARIANT
+{
+}
+
+[StructLayout(LayoutKind.Sequential, Size = 8)]
+internal struct _EXCEPTION_POINTERS
+{
+}
+
+[StructLayout(LayoutKind.Sequential, Size = 16)]
+internal struct _s__ThrowInfo
+{
+}
+
+[StructLayout(LayoutKind.Sequential, Size = 4)]
+internal struct HINSTANCE__
+{
+}
+
+[StructLayout(LayoutKind.Sequential, Size = 4)]
+internal struct HKEY__
+{
+}
+
+internal static unsafe partial class Module
+{
+/// <summary>
+/// 0 until the native half has started, 1 while it starts, 2 once it has.
+/// </summary>
+[System.Runtime.CompilerServices.FixedAddressValueType]
+internal static uint __native_startup_state;
+
+/// <summary>
+/// The reason of the DllMain or vcclrit call in progress; uint.MaxValue while there is none, which is
+/// always so here.
+/// </summary>
+[System.Runtime.CompilerServices.FixedAddressValueType]
+internal static uint __native_dllmain_reason = uint.MaxValue;
+
+[System.Runtime.CompilerServices.FixedAddressValueType]
+internal static uint __native_vcclrit_reason = uint.MaxValue;
+
+/// <summary>
+/// The default domain's flags: fj, per-process initializers done; fl, native initializers done; fu,
+/// the native C runtime was started here and _cexit must end it; fk, the default domain needs
+/// uninitializing.
+/// </summary>
+internal static bool fj;
+
+internal static bool fl;
+
+internal static bool fu;
+
+internal static bool fk;
+
+/// <summary>
+/// The count of initialized domains.
+/// </summary>
+internal static int fm;
+
+/// <summary>
+/// The process-wide exit list: its size, and its begin and end, encoded by _encode_pointer.
+/// </summary>
+internal static uint ga;
+
+internal static delegate*<void>* gb;
+
+internal static delegate*<void>* gc;
+
+/// <summary>
+/// The lock of both exit lists; see nt and ns.
+/// </summary>
+internal static object __exit_list_lock;
+
+/// <summary>
+/// What a C++ module's static constructor runs: the start-up, on a LanguageSupport made for it.
+/// </summary>
+static unsafe Module()
+{
+    b.LanguageSupport languageSupport;
+    Module.ConstructLanguageSupport(&languageSupport);
+    try
+    {
+        Module.Initialize(&languageSupport);
+    }
+    finally
+    {
+        Module.DestructLanguageSupport(&languageSupport);
+    }
+}
+
+/// <summary>
+/// This managed part has no per-process initializers of its own.
+/// </summary>
+[return: MarshalAs(UnmanagedType.U1)]
+internal static bool mm()
+{
+    return false;
+}
+
+/// <summary>
+/// The native half has its C runtime to start, once a process.
+/// </summary>
+[return: MarshalAs(UnmanagedType.U1)]
+internal static bool mn()
+{
+    return true;
+}
+
+internal static unsafe void ne(b.LanguageSupport* self)
+{
+    Module.domainFlag = AppDomain.CurrentDomain.IsDefaultAppDomain();
+    if (Module.domainFlag)
+        Module.InitializeDefaultDomain(self);
+    Module.initialized = 1;
+    Module.RegisterDomainUnload(self);
+}
+
+internal static void mq()
+{
+    // The native initializers are the native half's own; the stand-in of that half has none to run,
+    // so only the state moves on.
+    if (Module.NeedsInitialization())
+    {
+        Module.__native_startup_state = 1;
+        Module.fl = true;
+        Module.fu = true;
+        Module.__native_startup_state = 2;
+    }
+    Module.fk = true;
+}
+
+internal static unsafe void nh()
+{
+    if (Module.NeedsUninitialization())
+    {
+        Module.UninitializeDefaultDomain(null);
+        Module.fk = false;
+    }
+}
+
+[return: MarshalAs(UnmanagedType.U1)]
+internal static bool nt()
+{
+    return Module.__exit_list_lock != null;
+}
+
+internal static void ns()
+{
+    Interlocked.CompareExchange(ref Module.__exit_list_lock, new object(), null);
+}
+
+/// <summary>
+/// Adds the function, encoded, to the end of the domain's exit list, which is made on first use; a
+/// full list takes no more and gives -1.
+/// </summary>
+internal static unsafe int _atexit_m_appdomain(delegate*<void> function)
+{
+    if (Module.__exit_list_size_app_domain == 0)
+        Module._initatexit_app_domain();
+    lock (Module.__exit_list_lock)
+    {
+        delegate*<void>* begin = (delegate*<void>*) Module._decode_pointer(Module.__onexitbegin_app_domain);
+        delegate*<void>* end = (delegate*<void>*) Module._decode_pointer(Module.__onexitend_app_domain);
+        if ((uint) (end - begin) >= Module.__exit_list_size_app_domain)
+            return -1;
+        *end = (delegate*<void>) Module._encode_pointer((void*) function);
+        Module.__onexitend_app_domain = (delegate*<void>*) Module._encode_pointer(end + 1);
+        return 0;
+    }
+}
+
+/// <summary>
+/// Releases the global objectRoot, the one thing here that needs releasing when the domain exits.
+/// </summary>
+internal static unsafe void nx()
+{
+    fixed (b.j* root = &Module.objectRoot)
+    {
+        if (*((int*) root) != 0)
+        {
+            ((GCHandle) new IntPtr(*((int*) root))).Free();
+            *((int*) root) = 0;
+        }
+    }
+}
+
+internal static unsafe void _app_exit_callback()
+{
+    if (Module.__exit_list_size_app_domain == 0)
+        return;
+    lock (Module.__exit_list_lock)
+    {
+        Module.RunExitList(Module.__onexitbegin_app_domain, Module.__onexitend_app_domain);
+        Module.__onexitbegin_app_domain = null;
+        Module.__onexitend_app_domain = null;
+        Module.__exit_list_size_app_domain = 0;
+    }
+}
+
+internal static unsafe void _exit_callback()
+{
+    if (Module.ga == 0)
+        return;
+    lock (Module.__exit_list_lock)
+    {
+        Module.RunExitList(Module.gb, Module.gc);
+        Module.gb = null;
+        Module.gc = null;
+        Module.ga = 0;
+    }
+}
+
+/// <summary>
+/// Runs an exit list given by its encoded begin and end, last entry first, then frees it.
+/// </summary>
+internal static unsafe void RunExitList(delegate*<void>* encodedBegin, delegate*<void>* encodedEnd)
+{
+    delegate*<void>* begin = (delegate*<void>*) Module._decode_pointer(encodedBegin);
+    delegate*<void>* end = (delegate*<void>*) Module._decode_pointer(encodedEnd);
+    try
+    {
+        while (--end >= begin)
+            ((delegate*<void>) Module._decode_pointer((void*) *end))();
+    }
+    finally
+    {
+        Marshal.FreeHGlobal((IntPtr) begin);
+    }
+}
+
+internal static unsafe void of(b.j* self, object value)
+{
+    IntPtr handle = (IntPtr) GCHandle.Alloc(value);
+    *((int*) self) = (int) handle.ToPointer();
+}
+}
