@@ -131,7 +131,7 @@ internal struct HKEY__
 internal static unsafe partial class Module
 {
 /// <summary>
-/// 0 until the native half has started, 1 while it starts, 2 once it has.
+/// 0 until the native half has started, 2 once it has.
 /// </summary>
 [System.Runtime.CompilerServices.FixedAddressValueType]
 internal static uint __native_startup_state;
@@ -228,7 +228,6 @@ internal static void mq()
     // so only the state moves on.
     if (Module.NeedsInitialization())
     {
-        Module.__native_startup_state = 1;
         Module.fl = true;
         Module.fu = true;
         Module.__native_startup_state = 2;
