@@ -31,11 +31,11 @@ public class TableListTests
     }
 
     [Fact]
-    public void ListsTheLastPhysicalModel()
+    public void ListsEachPhysicalModel()
     {
         Assert.True(RunERTables("Model,Logical\nEntity,Author,Author\n\nModel,Physical\nEntity,Author,authors\n" +
             "Model, Physical\n Entity , Title , titles \nEntity,Store,stores\n"));
-        string list = "ENTITY, TABLE: \r\nTitle, titles\r\nStore, stores\r\n";
+        string list = "ENTITY, TABLE: \r\nAuthor, authors\r\nENTITY, TABLE: \r\nTitle, titles\r\nStore, stores\r\n";
         Assert.Equal(list, Form1.DefInstance.Text1.Text);
         Assert.Equal(list + "\r\n", File.ReadAllText(@"c:\TableList.txt"));
     }

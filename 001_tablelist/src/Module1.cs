@@ -55,7 +55,8 @@ namespace tablelist
 		
 		public static void DoList()
 		{
-			string retVal = "ENTITY, TABLE: \r\n";
+			// The window keeps the lists of the models before this one, so retVal carries them on.
+			string retVal = Form1.DefInstance.Text1.Text + "ENTITY, TABLE: \r\n";
 			int[] FileNumbers = null;
 			IEnumerator enu = default(IEnumerator);
 			try
@@ -79,8 +80,8 @@ namespace tablelist
 			Form1.DefInstance.Text1.Text = retVal;
 			unchecked
 			{
-				// Output mode creates or truncates the file, so each DoList call overwrites the
-				// previous list.
+				// Output mode creates or truncates the file, so each DoList call writes it anew with
+				// the lists so far.
 				Microsoft.VisualBasic.FileSystem.FileOpen(1, "c:\\TableList.txt", Microsoft.VisualBasic.OpenMode.Output, Microsoft.VisualBasic.OpenAccess.Default, Microsoft.VisualBasic.OpenShare.Default, -1);
 			}
 			// PrintLine appends a newline after retVal, which already ends with "\r\n".
