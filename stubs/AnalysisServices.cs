@@ -1,5 +1,5 @@
 // Stand-in for Analysis Management Objects (namespace Microsoft.AnalysisServices), which the package
-// registry here does not serve: only what 002_part uses. No Analysis Services server is reached.
+// registry here does not serve: only what Module uses. No Analysis Services server is reached.
 namespace Microsoft.AnalysisServices
 {
     public class Server

@@ -1,6 +1,6 @@
 // Stand-in for what the Visual C++ runtime and Windows give a mixed-mode C++ module: their native
 // types, laid out as for x86, and the runtime's module support (start-up, exit lists, object roots),
-// compiled into the same partial class Module. Only what 002_part uses.
+// compiled into the same partial class Module. Only what the module's managed part uses.
 using System;
 using System.Runtime.InteropServices;
 using System.Threading;

@@ -1,4 +1,4 @@
-/* Stand-in for the native code that the externs of 002_part call ("native"): the Windows C runtime
+/* Stand-in for the native code that the externs of Module call ("native"): the Windows C runtime
    and API, and the native C++ half of the module (its VALNEVIA classes and the clients'
    constructors), which are not here. Only the functions that the managed code, or a test's own call,
    reaches. */
