@@ -11,14 +11,14 @@ internal static unsafe partial class Module
 /// allocator.
 /// </summary>
 [System.Runtime.InteropServices.DllImport("native", CallingConvention = System.Runtime.InteropServices.CallingConvention.ThisCall)]
-static extern cMsSqlAsClient* pi(cMsSqlAsClient* self);
+static extern cMsSqlAsClient* ConstructAsClient(cMsSqlAsClient* self);
 
 /// <summary>
 /// Stores host, database, login and password for a later connection; all four strings are passed by
 /// pointer.
 /// </summary>
 [System.Runtime.InteropServices.DllImport("native", CallingConvention = System.Runtime.InteropServices.CallingConvention.ThisCall)]
-static extern void vh(cMsSqlAsClient* self, VALNEVIAString* host, VALNEVIAString* dataBase, VALNEVIAString* login, VALNEVIAString* password);
+static extern void SetAsClientConnection(cMsSqlAsClient* self, VALNEVIAString* host, VALNEVIAString* dataBase, VALNEVIAString* login, VALNEVIAString* password);
 
 [System.Runtime.InteropServices.DllImport("native", CallingConvention = System.Runtime.InteropServices.CallingConvention.ThisCall)]
 static extern void vi(cMsSqlAsClient* self);
@@ -27,13 +27,13 @@ static extern void vi(cMsSqlAsClient* self);
 /// Fills the vector with the items found under the path.
 /// </summary>
 [System.Runtime.InteropServices.DllImport("native", CallingConvention = System.Runtime.InteropServices.CallingConvention.ThisCall)]
-static extern void vj(cMsSqlAsClient* self, VALNEVIAVector* items, VALNEVIAString* path);
+static extern void GetAsClientItems(cMsSqlAsClient* self, VALNEVIAVector* items, VALNEVIAString* path);
 
 /// <summary>
 /// Reports the item type for the path, using the enum shared by the three client kinds.
 /// </summary>
 [System.Runtime.InteropServices.DllImport("native", CallingConvention = System.Runtime.InteropServices.CallingConvention.ThisCall)]
-static extern cMsSqlApiClient.tItemType vk(cMsSqlAsClient* self, VALNEVIAString* path);
+static extern cMsSqlApiClient.tItemType GetAsClientItemType(cMsSqlAsClient* self, VALNEVIAString* path);
 
 [System.Runtime.InteropServices.DllImport("native", CallingConvention = System.Runtime.InteropServices.CallingConvention.ThisCall)]
 static extern void vl(cMsSqlAsClient* self, VALNEVIAString* path, VALNEVIAString* result);

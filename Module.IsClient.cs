@@ -11,14 +11,14 @@ internal static unsafe partial class Module
 /// allocator.
 /// </summary>
 [System.Runtime.InteropServices.DllImport("native", CallingConvention = System.Runtime.InteropServices.CallingConvention.ThisCall)]
-static extern cMsSqlIsClient* qp(cMsSqlIsClient* self);
+static extern cMsSqlIsClient* ConstructIsClient(cMsSqlIsClient* self);
 
 /// <summary>
 /// Stores host, database, login and password for a later connection; all four strings are passed by
 /// pointer.
 /// </summary>
 [System.Runtime.InteropServices.DllImport("native", CallingConvention = System.Runtime.InteropServices.CallingConvention.ThisCall)]
-static extern void vm(cMsSqlIsClient* self, VALNEVIAString* host, VALNEVIAString* dataBase, VALNEVIAString* login, VALNEVIAString* password);
+static extern void SetIsClientConnection(cMsSqlIsClient* self, VALNEVIAString* host, VALNEVIAString* dataBase, VALNEVIAString* login, VALNEVIAString* password);
 
 [System.Runtime.InteropServices.DllImport("native", CallingConvention = System.Runtime.InteropServices.CallingConvention.ThisCall)]
 static extern void vn(cMsSqlIsClient* self);
@@ -27,13 +27,13 @@ static extern void vn(cMsSqlIsClient* self);
 /// Fills the vector with the items found under the path.
 /// </summary>
 [System.Runtime.InteropServices.DllImport("native", CallingConvention = System.Runtime.InteropServices.CallingConvention.ThisCall)]
-static extern void vo(cMsSqlIsClient* self, VALNEVIAVector* items, VALNEVIAString* path);
+static extern void GetIsClientItems(cMsSqlIsClient* self, VALNEVIAVector* items, VALNEVIAString* path);
 
 /// <summary>
 /// Reports the item type for the path, using the enum shared by the three client kinds.
 /// </summary>
 [System.Runtime.InteropServices.DllImport("native", CallingConvention = System.Runtime.InteropServices.CallingConvention.ThisCall)]
-static extern cMsSqlApiClient.tItemType vp(cMsSqlIsClient* self, VALNEVIAString* path);
+static extern cMsSqlApiClient.tItemType GetIsClientItemType(cMsSqlIsClient* self, VALNEVIAString* path);
 
 [System.Runtime.InteropServices.DllImport("native", CallingConvention = System.Runtime.InteropServices.CallingConvention.ThisCall)]
 static extern void vq(cMsSqlIsClient* self, VALNEVIAString* path, VALNEVIAString* result);

@@ -10,5 +10,5 @@ internal static unsafe partial class Module
 /// Tears down a message literal; DestroyMessageInstance and DeleteMessageInstance both call it.
 /// </summary>
 [System.Runtime.InteropServices.DllImport("native", CallingConvention = System.Runtime.InteropServices.CallingConvention.ThisCall)]
-static extern void wb(VALNEVIAMessageLiteral* self);
+static extern void DestroyMessageLiteral(VALNEVIAMessageLiteral* self);
 }

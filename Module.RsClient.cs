@@ -11,14 +11,14 @@ internal static unsafe partial class Module
 /// allocator.
 /// </summary>
 [System.Runtime.InteropServices.DllImport("native", CallingConvention = System.Runtime.InteropServices.CallingConvention.ThisCall)]
-static extern cMsSqlRsClient* qs(cMsSqlRsClient* self);
+static extern cMsSqlRsClient* ConstructRsClient(cMsSqlRsClient* self);
 
 /// <summary>
 /// Stores host, database, login and password for a later connection; all four strings are passed by
 /// pointer.
 /// </summary>
 [System.Runtime.InteropServices.DllImport("native", CallingConvention = System.Runtime.InteropServices.CallingConvention.ThisCall)]
-static extern void vr(cMsSqlRsClient* self, VALNEVIAString* host, VALNEVIAString* dataBase, VALNEVIAString* login, VALNEVIAString* password);
+static extern void SetRsClientConnection(cMsSqlRsClient* self, VALNEVIAString* host, VALNEVIAString* dataBase, VALNEVIAString* login, VALNEVIAString* password);
 
 [System.Runtime.InteropServices.DllImport("native", CallingConvention = System.Runtime.InteropServices.CallingConvention.ThisCall)]
 static extern void vs(cMsSqlRsClient* self);
@@ -27,13 +27,13 @@ static extern void vs(cMsSqlRsClient* self);
 /// Fills the vector with the items found under the path.
 /// </summary>
 [System.Runtime.InteropServices.DllImport("native", CallingConvention = System.Runtime.InteropServices.CallingConvention.ThisCall)]
-static extern void vt(cMsSqlRsClient* self, VALNEVIAVector* items, VALNEVIAString* path);
+static extern void GetRsClientItems(cMsSqlRsClient* self, VALNEVIAVector* items, VALNEVIAString* path);
 
 /// <summary>
 /// Reports the item type for the path, using the enum shared by the three client kinds.
 /// </summary>
 [System.Runtime.InteropServices.DllImport("native", CallingConvention = System.Runtime.InteropServices.CallingConvention.ThisCall)]
-static extern cMsSqlApiClient.tItemType vu(cMsSqlRsClient* self, VALNEVIAString* path);
+static extern cMsSqlApiClient.tItemType GetRsClientItemType(cMsSqlRsClient* self, VALNEVIAString* path);
 
 [System.Runtime.InteropServices.DllImport("native", CallingConvention = System.Runtime.InteropServices.CallingConvention.ThisCall)]
 static extern void vv(cMsSqlRsClient* self, VALNEVIAString* path, VALNEVIAString* result);

@@ -7,10 +7,10 @@ using Microsoft.AnalysisServices;
 internal static unsafe partial class Module
 {
 [System.Runtime.InteropServices.DllImport("native", CallingConvention = System.Runtime.InteropServices.CallingConvention.ThisCall)]
-static extern VALNEVIAString* vb(VALNEVIAString* self, sbyte* text);
+static extern VALNEVIAString* ConstructString(VALNEVIAString* self, sbyte* text);
 
 [System.Runtime.InteropServices.DllImport("native", CallingConvention = System.Runtime.InteropServices.CallingConvention.ThisCall)]
-static extern VALNEVIAString* vb(VALNEVIAString* self, char* text);
+static extern VALNEVIAString* ConstructString(VALNEVIAString* self, char* text);
 
 [System.Runtime.InteropServices.DllImport("native", CallingConvention = System.Runtime.InteropServices.CallingConvention.ThisCall)]
 static extern int vc(_VALNEVIAContainer* self);
@@ -19,12 +19,12 @@ static extern int vc(_VALNEVIAContainer* self);
 static extern VALNEVIAMessageLiteral* vd(VALNEVIAMessageLiteral* self, VALNEVIAMessageLiteral* other);
 
 [System.Runtime.InteropServices.DllImport("native", CallingConvention = System.Runtime.InteropServices.CallingConvention.ThisCall)]
-static extern VALNEVIAMessageLiteral* ve(VALNEVIAMessageLiteral* self, VALNEVIAMessageLiteral* other);
+static extern VALNEVIAMessageLiteral* AssignMessageLiteral(VALNEVIAMessageLiteral* self, VALNEVIAMessageLiteral* other);
 
 [System.Runtime.InteropServices.DllImport("native", CallingConvention = System.Runtime.InteropServices.CallingConvention.ThisCall)]
-static extern VALNEVIATextLiteralsCollection* vf(VALNEVIATextLiteralsCollection* self, VALNEVIATextLiteralsCollection* other);
+static extern VALNEVIATextLiteralsCollection* ConstructTextLiteralsCollection(VALNEVIATextLiteralsCollection* self, VALNEVIATextLiteralsCollection* other);
 
 [System.Runtime.InteropServices.DllImport("native", CallingConvention = System.Runtime.InteropServices.CallingConvention.ThisCall)]
-static extern VALNEVIATextLiteralsCollection* vg(VALNEVIATextLiteralsCollection* self, VALNEVIATextLiteralsCollection* other);
+static extern VALNEVIATextLiteralsCollection* AssignTextLiteralsCollection(VALNEVIATextLiteralsCollection* self, VALNEVIATextLiteralsCollection* other);
 
 }

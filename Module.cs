@@ -122,19 +122,19 @@ static extern unsafe void _CxxThrowException(void* exception, _s__ThrowInfo* thr
 static extern void _com_issue_error(int hr);
 
 [System.Runtime.InteropServices.DllImport("native", CallingConvention = System.Runtime.InteropServices.CallingConvention.Cdecl)]
-static extern void ut(string message, Exception innerException);
+static extern void ThrowModuleLoadException(string message, Exception innerException);
 
 [System.Runtime.InteropServices.DllImport("native", CallingConvention = System.Runtime.InteropServices.CallingConvention.Cdecl)]
-static extern void ut(string message);
+static extern void ThrowModuleLoadException(string message);
 
 [System.Runtime.InteropServices.DllImport("native", CallingConvention = System.Runtime.InteropServices.CallingConvention.Cdecl)]
 static extern void uu();
 
 [System.Runtime.InteropServices.DllImport("native", CallingConvention = System.Runtime.InteropServices.CallingConvention.Cdecl)]
-static extern void uv(Exception innerException, Exception nestedException);
+static extern void ThrowNestedModuleLoadException(Exception innerException, Exception nestedException);
 
 [System.Runtime.InteropServices.DllImport("native", CallingConvention = System.Runtime.InteropServices.CallingConvention.Cdecl)]
-static extern void uw(EventHandler handler);
+static extern void AddDomainUnloadHandler(EventHandler handler);
 
 [System.Runtime.InteropServices.DllImport("native", CallingConvention = System.Runtime.InteropServices.CallingConvention.ThisCall)]
 [return: MarshalAs(UnmanagedType.U1)]
@@ -178,16 +178,16 @@ static extern void Sleep(uint milliseconds);
 static extern unsafe bool va(VALNEVIAString* self);
 
 [System.Runtime.InteropServices.DllImport("native", CallingConvention = System.Runtime.InteropServices.CallingConvention.ThisCall)]
-static extern unsafe VALNEVIAString* vb(VALNEVIAString* self, VALNEVIAString* other);
+static extern unsafe VALNEVIAString* ConstructString(VALNEVIAString* self, VALNEVIAString* other);
 
 [System.Runtime.InteropServices.DllImport("native", CallingConvention = System.Runtime.InteropServices.CallingConvention.ThisCall)]
-static extern VALNEVIAString* vb(VALNEVIAString* self, int value);
+static extern VALNEVIAString* ConstructString(VALNEVIAString* self, int value);
 
 [System.Runtime.InteropServices.DllImport("native", CallingConvention = System.Runtime.InteropServices.CallingConvention.ThisCall)]
-static extern VALNEVIAString* vb(VALNEVIAString* self, [MarshalAs(UnmanagedType.U2)] char value);
+static extern VALNEVIAString* ConstructString(VALNEVIAString* self, [MarshalAs(UnmanagedType.U2)] char value);
 
 [System.Runtime.InteropServices.DllImport("native", CallingConvention = System.Runtime.InteropServices.CallingConvention.ThisCall)]
-static extern VALNEVIAString* vb(VALNEVIAString* self);
+static extern VALNEVIAString* ConstructString(VALNEVIAString* self);
 
 [System.Runtime.InteropServices.DllImport("native", CallingConvention = System.Runtime.InteropServices.CallingConvention.ThisCall)]
 static extern VALNEVIADate* wf(VALNEVIADate* self, VALNEVIAString* text, [MarshalAs(UnmanagedType.U1)] bool flag);
@@ -196,7 +196,7 @@ static extern VALNEVIADate* wf(VALNEVIADate* self, VALNEVIAString* text, [Marsha
 static extern void wh(VALNEVIAParameterizedTextLiteral* self, VALNEVIAString* text, MIRDOMElement* element);
 
 [System.Runtime.InteropServices.DllImport("native", CallingConvention = System.Runtime.InteropServices.CallingConvention.ThisCall)]
-static extern VALNEVIATextLiteralsCollection* vf(VALNEVIATextLiteralsCollection* self);
+static extern VALNEVIATextLiteralsCollection* ConstructTextLiteralsCollection(VALNEVIATextLiteralsCollection* self);
 
 [System.Runtime.InteropServices.DllImport("native", CallingConvention = System.Runtime.InteropServices.CallingConvention.ThisCall)]
 static extern unsafe std.exception* wi(std.exception* self, std.exception* other);
@@ -208,13 +208,13 @@ static extern void wj(std.exception* self);
 static extern unsafe sbyte* wk(std.exception* self);
 
 [System.Runtime.InteropServices.DllImport("native", CallingConvention = System.Runtime.InteropServices.CallingConvention.ThisCall)]
-static extern unsafe void wl(VALNEVIAString* self, VALNEVIAString* other);
+static extern unsafe void AssignString(VALNEVIAString* self, VALNEVIAString* other);
 
 [System.Runtime.InteropServices.DllImport("native", CallingConvention = System.Runtime.InteropServices.CallingConvention.ThisCall)]
-static extern void wm(VALNEVIAString* self);
+static extern void DestroyString(VALNEVIAString* self);
 
 [System.Runtime.InteropServices.DllImport("native", CallingConvention = System.Runtime.InteropServices.CallingConvention.ThisCall)]
-static extern unsafe char* wn(VALNEVIAString* self);
+static extern unsafe char* GetStringText(VALNEVIAString* self);
 
 [System.Runtime.InteropServices.DllImport("native", CallingConvention = System.Runtime.InteropServices.CallingConvention.ThisCall)]
 static extern int wo(VALNEVIAString* self, VALNEVIAString* other, uint offset);
@@ -348,7 +348,7 @@ internal static unsafe void RegisterDomainUnload(b.LanguageSupport* self)
 {
     // The message is set before registering, so a failed registration reports this text.
     Module.SetStringRoot((f*) self, "The C++ module failed to load during registration for the unload events.\n");
-    Module.uw(new EventHandler(Module.DomainUnload));
+    Module.AddDomainUnloadHandler(new EventHandler(Module.DomainUnload));
 }
 
 internal static void UninitializeAppDomain()
@@ -411,11 +411,11 @@ internal static unsafe void Cleanup(b.LanguageSupport* self, Exception innerExce
     catch (System.Exception ex)
     {
         // Any failure here is reported together with the original exception.
-        Module.uv(innerException, ex);
+        Module.ThrowNestedModuleLoadException(innerException, ex);
     }
     catch
     {
-        Module.uv(innerException, (Exception) null);
+        Module.ThrowNestedModuleLoadException(innerException, (Exception) null);
     }
 }
 
@@ -449,13 +449,13 @@ internal static unsafe void Initialize(b.LanguageSupport* self)
     {
         if (stateChanged)
             Module.Cleanup(self, ex);
-        Module.ut(Module.GetStringRoot((f*) self), ex);
+        Module.ThrowModuleLoadException(Module.GetStringRoot((f*) self), ex);
     }
     catch
     {
         if (stateChanged)
             Module.Cleanup(self, (Exception) null);
-        Module.ut(Module.GetStringRoot((f*) self), (Exception) null);
+        Module.ThrowModuleLoadException(Module.GetStringRoot((f*) self), (Exception) null);
     }
 }
 
@@ -647,12 +647,12 @@ internal static unsafe _variant_t* CopyVariant(_variant_t* self, _variant_t* var
 internal static unsafe sbyte* LogicErrorWhat(std.logic_error* self)
 {
     // The message string sits 12 bytes into the exception object.
-    return Module.vy((std.an*) ((nint) self + 12));
+    return Module.c_str((std.basic_string*) ((nint) self + 12));
 }
 
 internal static unsafe sbyte* RuntimeErrorWhat(std.runtime_error* self)
 {
-    return Module.vy((std.an*) ((nint) self + 12));
+    return Module.c_str((std.basic_string*) ((nint) self + 12));
 }
 
 /// <summary>
@@ -661,17 +661,17 @@ internal static unsafe sbyte* RuntimeErrorWhat(std.runtime_error* self)
 /// </summary>
 internal static unsafe cMsSqlApiClient* AssignApiClient(cMsSqlApiClient* self, cMsSqlApiClient* other)
 {
-    Module.wl((VALNEVIAString*) ((nint) self + 4), (VALNEVIAString*) ((nint) other + 4));
-    Module.wl((VALNEVIAString*) ((nint) self + 20), (VALNEVIAString*) ((nint) other + 20));
-    Module.wl((VALNEVIAString*) ((nint) self + 36), (VALNEVIAString*) ((nint) other + 36));
-    Module.wl((VALNEVIAString*) ((nint) self + 52), (VALNEVIAString*) ((nint) other + 52));
+    Module.AssignString((VALNEVIAString*) ((nint) self + 4), (VALNEVIAString*) ((nint) other + 4));
+    Module.AssignString((VALNEVIAString*) ((nint) self + 20), (VALNEVIAString*) ((nint) other + 20));
+    Module.AssignString((VALNEVIAString*) ((nint) self + 36), (VALNEVIAString*) ((nint) other + 36));
+    Module.AssignString((VALNEVIAString*) ((nint) self + 52), (VALNEVIAString*) ((nint) other + 52));
     *((int*) ((nint) self + 68)) = *((int*) ((nint) other + 68));
     return self;
 }
 
 internal static unsafe void DestroyAsClient(cMsSqlAsClient* self)
 {
-    Module.re((cMsSqlApiClient*) self);
+    Module.DestroyApiClient((cMsSqlApiClient*) self);
 }
 
 internal static unsafe cMsSqlAsClient* AssignAsClient(cMsSqlAsClient* self, cMsSqlAsClient* other)
@@ -772,7 +772,7 @@ internal static unsafe cMsSqlAsDimAttrRel* ConstructAsDimAttrRel(cMsSqlAsDimAttr
 
 internal static unsafe void DestroyIsClient(cMsSqlIsClient* self)
 {
-    Module.re((cMsSqlApiClient*) self);
+    Module.DestroyApiClient((cMsSqlApiClient*) self);
 }
 
 internal static unsafe cMsSqlIsClient* AssignIsClient(cMsSqlIsClient* self, cMsSqlIsClient* other)
@@ -783,7 +783,7 @@ internal static unsafe cMsSqlIsClient* AssignIsClient(cMsSqlIsClient* self, cMsS
 
 internal static unsafe void DestroyRsClient(cMsSqlRsClient* self)
 {
-    Module.re((cMsSqlApiClient*) self);
+    Module.DestroyApiClient((cMsSqlApiClient*) self);
 }
 
 internal static unsafe cMsSqlRsClient* AssignRsClient(cMsSqlRsClient* self, cMsSqlRsClient* other)
@@ -794,13 +794,13 @@ internal static unsafe cMsSqlRsClient* AssignRsClient(cMsSqlRsClient* self, cMsS
 
 internal static unsafe void DestroyMessageInstance(MSCLT.MessageInstance_String* self)
 {
-    Module.wb((VALNEVIAMessageLiteral*) self);
+    Module.DestroyMessageLiteral((VALNEVIAMessageLiteral*) self);
 }
 
 internal static unsafe MSCLT.MessageInstance_String* AssignMessageInstance(
         MSCLT.MessageInstance_String* self, MSCLT.MessageInstance_String* other)
 {
-    Module.ve((VALNEVIAMessageLiteral*) self, (VALNEVIAMessageLiteral*) other);
+    Module.AssignMessageLiteral((VALNEVIAMessageLiteral*) self, (VALNEVIAMessageLiteral*) other);
     return self;
 }
 
@@ -809,7 +809,7 @@ internal static unsafe MSCLT.MessageInstance_String* AssignMessageInstance(
 /// </summary>
 internal static unsafe void* DeleteMessageInstance(MSCLT.MessageInstance_String* self, uint flags)
 {
-    Module.wb((VALNEVIAMessageLiteral*) self);
+    Module.DestroyMessageLiteral((VALNEVIAMessageLiteral*) self);
     if ((flags & 1) != 0)
         Module.delete((void*) self);
     return (void*) self;
@@ -817,7 +817,7 @@ internal static unsafe void* DeleteMessageInstance(MSCLT.MessageInstance_String*
 
 internal static unsafe MSCLT* AssignMessageCatalog(MSCLT* self, MSCLT* other)
 {
-    Module.vg((VALNEVIATextLiteralsCollection*) self, (VALNEVIATextLiteralsCollection*) other);
+    Module.AssignTextLiteralsCollection((VALNEVIATextLiteralsCollection*) self, (VALNEVIATextLiteralsCollection*) other);
     return self;
 }
 
@@ -832,7 +832,7 @@ internal static unsafe cMsSqlAsClient* CreateAsClient()
         // A null allocation returns null; ctor is still set so the finally block does not delete.
         if (__new_ret != null)
         {
-            ret = Module.pi(__new_ret);
+            ret = Module.ConstructAsClient(__new_ret);
             ctor = true;
         }
         else
@@ -859,7 +859,7 @@ internal static unsafe cMsSqlIsClient* CreateIsClient()
     {
         if (__new_ret != null)
         {
-            ret = Module.qp(__new_ret);
+            ret = Module.ConstructIsClient(__new_ret);
             ctor = true;
         }
         else
@@ -885,7 +885,7 @@ internal static unsafe cMsSqlRsClient* CreateRsClient()
     {
         if (__new_ret != null)
         {
-            ret = Module.qs(__new_ret);
+            ret = Module.ConstructRsClient(__new_ret);
             ctor = true;
         }
         else
@@ -907,10 +907,10 @@ internal static unsafe void SetConnection(cMsSqlApiClient* self, VALNEVIAString*
 {
     // The offsets must match AssignApiClient: host at 4, database at 20, login at 36 and password
     // at 52.
-    Module.wl((VALNEVIAString*) ((nint) self + 4), prmHost);
-    Module.wl((VALNEVIAString*) ((nint) self + 20), prmDataBase);
-    Module.wl((VALNEVIAString*) ((nint) self + 36), prmLogin);
-    Module.wl((VALNEVIAString*) ((nint) self + 52), prmPassword);
+    Module.AssignString((VALNEVIAString*) ((nint) self + 4), prmHost);
+    Module.AssignString((VALNEVIAString*) ((nint) self + 20), prmDataBase);
+    Module.AssignString((VALNEVIAString*) ((nint) self + 36), prmLogin);
+    Module.AssignString((VALNEVIAString*) ((nint) self + 52), prmPassword);
 }
 
 internal static unsafe void FreeServerHandle(cMsSqlApiClient* self)

@@ -42,7 +42,7 @@ namespace std
     /// A string; its text pointer sits in its first slot.
     /// </summary>
     [StructLayout(LayoutKind.Sequential, Size = 28)]
-    internal struct an
+    internal struct basic_string
     {
     }
 
@@ -62,7 +62,7 @@ namespace std
     }
 
     /// <summary>
-    /// An exception, then its message, an an, at 12.
+    /// An exception, then its message, a basic_string, at 12.
     /// </summary>
     [StructLayout(LayoutKind.Sequential, Size = 40)]
     internal struct logic_error

@@ -9,10 +9,10 @@ public unsafe class PartTests
     // The native stand-in's string constructor and accessor, and its allocator, for the tests' own
     // strings and blocks.
     [DllImport("native")]
-    static extern VALNEVIAString* vb(VALNEVIAString* self, char* text);
+    static extern VALNEVIAString* ConstructString(VALNEVIAString* self, char* text);
 
     [DllImport("native")]
-    static extern char* wn(VALNEVIAString* self);
+    static extern char* GetStringText(VALNEVIAString* self);
 
     [DllImport("native")]
     static extern void* @new(uint size);
@@ -20,7 +20,7 @@ public unsafe class PartTests
     static VALNEVIAString* Make(VALNEVIAString* self, string text)
     {
         fixed (char* chars = text)
-            return vb(self, chars);
+            return ConstructString(self, chars);
     }
 
     static VALNEVIAString* At(void* self, int offset)
@@ -30,7 +30,7 @@ public unsafe class PartTests
 
     static string Text(void* self, int offset)
     {
-        return new string(wn(At(self, offset)));
+        return new string(GetStringText(At(self, offset)));
     }
 
     [Fact]
@@ -81,7 +81,7 @@ public unsafe class PartTests
         Module.FreeServerHandle((cMsSqlApiClient*) client);
 
         Module.DestroyAsClient(copy);
-        Assert.True(wn(At(copy, 4)) == null && wn(At(copy, 52)) == null);
+        Assert.True(GetStringText(At(copy, 4)) == null && GetStringText(At(copy, 52)) == null);
     }
 
     [Fact]
@@ -138,7 +138,7 @@ public unsafe class PartTests
         Module.AssignMessageInstance(instance, &other);
         Assert.Equal("new", Text(instance, 0));
         Module.DeleteMessageInstance(&other, 0);
-        Assert.True(wn((VALNEVIAString*) &other) == null);
+        Assert.True(GetStringText((VALNEVIAString*) &other) == null);
         Module.DeleteMessageInstance(instance, 1);
 
         // A text literals collection is its strings and their count in the native stand-in.

@@ -43,7 +43,7 @@ static void string_make(VALNEVIAString *self, const wchar16 *text, uint64_t leng
 }
 
 /* The constructor from UTF-16 text. */
-VALNEVIAString *vb(VALNEVIAString *self, const wchar16 *text)
+VALNEVIAString *ConstructString(VALNEVIAString *self, const wchar16 *text)
 {
 	uint64_t length = 0;
 	while (text[length] != 0)
@@ -52,19 +52,19 @@ VALNEVIAString *vb(VALNEVIAString *self, const wchar16 *text)
 	return self;
 }
 
-const wchar16 *wn(VALNEVIAString *self)
+const wchar16 *GetStringText(VALNEVIAString *self)
 {
 	return self->text;
 }
 
-void wm(VALNEVIAString *self)
+void DestroyString(VALNEVIAString *self)
 {
 	free(self->text);
 	self->text = NULL;
 	self->length = 0;
 }
 
-void wl(VALNEVIAString *self, VALNEVIAString *other)
+void AssignString(VALNEVIAString *self, VALNEVIAString *other)
 {
 	wchar16 *old = self->text;
 	if (self == other)
@@ -84,23 +84,23 @@ static void *client_make(uint8_t *self)
 	return self;
 }
 
-void *pi(void *self)
+void *ConstructAsClient(void *self)
 {
 	return client_make(self);
 }
 
-void *qp(void *self)
+void *ConstructIsClient(void *self)
 {
 	return client_make(self);
 }
 
-void *qs(void *self)
+void *ConstructRsClient(void *self)
 {
 	return client_make(self);
 }
 
 /* The text of a C++ string, whose text pointer sits in its first slot. */
-const char *vy(const void *self)
+const char *c_str(const void *self)
 {
 	const char *text;
 	memcpy(&text, self, sizeof text);
@@ -108,18 +108,18 @@ const char *vy(const void *self)
 }
 
 /* A message literal is one string here. */
-void wb(VALNEVIAString *self)
+void DestroyMessageLiteral(VALNEVIAString *self)
 {
-	wm(self);
+	DestroyString(self);
 }
 
-VALNEVIAString *ve(VALNEVIAString *self, VALNEVIAString *other)
+VALNEVIAString *AssignMessageLiteral(VALNEVIAString *self, VALNEVIAString *other)
 {
-	wl(self, other);
+	AssignString(self, other);
 	return self;
 }
 
-VALNEVIATextLiteralsCollection *vg(VALNEVIATextLiteralsCollection *self, VALNEVIATextLiteralsCollection *other)
+VALNEVIATextLiteralsCollection *AssignTextLiteralsCollection(VALNEVIATextLiteralsCollection *self, VALNEVIATextLiteralsCollection *other)
 {
 	VALNEVIAString *items;
 	uint64_t i;
@@ -129,7 +129,7 @@ VALNEVIATextLiteralsCollection *vg(VALNEVIATextLiteralsCollection *self, VALNEVI
 	for (i = 0; i < other->count; i++)
 		string_make(&items[i], other->items[i].text, other->items[i].length);
 	for (i = 0; i < self->count; i++)
-		wm(&self->items[i]);
+		DestroyString(&self->items[i]);
 	free(self->items);
 	self->items = items;
 	self->count = other->count;
@@ -184,7 +184,7 @@ void _cexit(void)
 /* The domain's unload handler; nothing here unloads the module, so it is kept and never called. */
 static void (*domain_unload)(void *, void *);
 
-void uw(void (*handler)(void *, void *))
+void AddDomainUnloadHandler(void (*handler)(void *, void *))
 {
 	domain_unload = handler;
 }
