@@ -17,22 +17,22 @@ internal static int uninitialized;
 /// methods.
 /// </summary>
 [System.Runtime.CompilerServices.FixedAddressValueType]
-internal static b.Progress.State firstStageState;
+internal static CrtImplementationDetails.Progress.State firstStageState;
 
 [System.Runtime.CompilerServices.FixedAddressValueType]
 internal static bool domainFlag;
 
 [System.Runtime.CompilerServices.FixedAddressValueType]
-internal static b.Progress.State secondStageState;
+internal static CrtImplementationDetails.Progress.State secondStageState;
 
 [System.Runtime.CompilerServices.FixedAddressValueType]
 internal static int initialized;
 
 [System.Runtime.CompilerServices.FixedAddressValueType]
-internal static b.Progress.State thirdStageState;
+internal static CrtImplementationDetails.Progress.State thirdStageState;
 
 [System.Runtime.CompilerServices.FixedAddressValueType]
-internal static b.Progress.State fourthStageState;
+internal static CrtImplementationDetails.Progress.State fourthStageState;
 
 [System.Runtime.CompilerServices.FixedAddressValueType]
 internal static uint __exit_list_size_app_domain;
@@ -41,7 +41,7 @@ internal static uint __exit_list_size_app_domain;
 /// Slot that holds an object root; see ConstructObjectRoot and GetObjectRootValue.
 /// </summary>
 [System.Runtime.CompilerServices.FixedAddressValueType]
-internal static b.j objectRoot;
+internal static CrtImplementationDetails.ObjectRoot objectRoot;
 
 /// <summary>
 /// Begin and end of the per-domain exit list; both hold encoded pointers made by _encode_pointer.
@@ -287,7 +287,7 @@ internal static bool NeedsInitialization()
 {
     // True when the first flag is set and not yet marked done, or when the second flag is set, not
     // done, and the native startup state is still 0.
-    if ((mm() && !fj) || (mn() && !fl && ((int) __native_startup_state == 0)))
+    if ((HasPerProcessInitializers() && !perProcessInitialized) || (HasNativeInitializers() && !nativeInitialized && ((int) __native_startup_state == 0)))
         return true;
     else
         return false;
@@ -296,7 +296,7 @@ internal static bool NeedsInitialization()
 [return: MarshalAs(UnmanagedType.U1)]
 internal static bool NeedsUninitialization()
 {
-    return fk;
+    return defaultDomainInitialized;
 }
 
 internal static void ResetInitialized()
@@ -337,17 +337,17 @@ internal static void ResetFirstStageState()
 /// <summary>
 /// The message is stored first, so a failure in the next call can report it.
 /// </summary>
-internal static unsafe void InitializeDefaultDomain(b.LanguageSupport* self)
+internal static unsafe void InitializeDefaultDomain(CrtImplementationDetails.LanguageSupport* self)
 {
-    Module.SetStringRoot((f*) self, "The C++ module failed to load while attempting to initialize the default appdomain.\n");
-    Module.mq();
+    Module.SetStringRoot((StringRoot*) self, "The C++ module failed to load while attempting to initialize the default appdomain.\n");
+    Module.InitializeNative();
 }
 
 [System.Diagnostics.DebuggerStepThrough]
-internal static unsafe void RegisterDomainUnload(b.LanguageSupport* self)
+internal static unsafe void RegisterDomainUnload(CrtImplementationDetails.LanguageSupport* self)
 {
     // The message is set before registering, so a failed registration reports this text.
-    Module.SetStringRoot((f*) self, "The C++ module failed to load during registration for the unload events.\n");
+    Module.SetStringRoot((StringRoot*) self, "The C++ module failed to load during registration for the unload events.\n");
     Module.AddDomainUnloadHandler(new EventHandler(Module.DomainUnload));
 }
 
@@ -357,20 +357,20 @@ internal static void UninitializeAppDomain()
 }
 
 /// <summary>
-/// The C runtime exit and the startup state reset run only when fu is set; fu is then cleared so a
-/// second call skips them.
+/// The C runtime exit and the startup state reset run only when nativeRuntimeStarted is set; it is
+/// then cleared so a second call skips them.
 /// </summary>
 internal static unsafe int UninitializeDefaultDomain(void* cookie)
 {
     Module._exit_callback();
-    fj = false;
-    if (fu)
+    perProcessInitialized = false;
+    if (nativeRuntimeStarted)
     {
         Module._cexit();
         __native_startup_state = 0u;
-        fu = false;
+        nativeRuntimeStarted = false;
     }
-    fl = false;
+    nativeInitialized = false;
     return 0;
 }
 
@@ -386,10 +386,10 @@ internal static void DomainUnload(object source, EventArgs arguments)
     {
         // Only the caller whose decrement takes the shared count to zero runs the final step after
         // the per-domain callbacks.
-        bool exiting = Interlocked.Decrement(ref Module.fm) == 0;
+        bool exiting = Interlocked.Decrement(ref Module.domainCount) == 0;
         Module._app_exit_callback();
         if (exiting)
-            Module.nh();
+            Module.UninitializeDefaultDomainIfNeeded();
     }
 }
 
@@ -397,16 +397,16 @@ internal static void DomainUnload(object source, EventArgs arguments)
 System.Runtime.ConstrainedExecution.Consistency.WillNotCorruptState,
 System.Runtime.ConstrainedExecution.Cer.Success)]
 [System.Diagnostics.DebuggerStepThrough]
-internal static unsafe void Cleanup(b.LanguageSupport* self, Exception innerException)
+internal static unsafe void Cleanup(CrtImplementationDetails.LanguageSupport* self, Exception innerException)
 {
     try
     {
         // Decrements the same counter Initialize raised, and runs the final step only on the last
         // reference.
-        bool exiting = (Interlocked.Decrement(ref Module.fm) == 0) ? true : false;
+        bool exiting = (Interlocked.Decrement(ref Module.domainCount) == 0) ? true : false;
         Module.UninitializeAppDomain();
         if (exiting)
-            Module.nh();
+            Module.UninitializeDefaultDomainIfNeeded();
     }
     catch (System.Exception ex)
     {
@@ -423,7 +423,7 @@ internal static unsafe void Cleanup(b.LanguageSupport* self, Exception innerExce
 System.Runtime.ConstrainedExecution.Consistency.WillNotCorruptState,
 System.Runtime.ConstrainedExecution.Cer.Success)]
 [System.Diagnostics.DebuggerStepThrough]
-internal static unsafe void Initialize(b.LanguageSupport* self)
+internal static unsafe void Initialize(CrtImplementationDetails.LanguageSupport* self)
 {
     // Tracks whether the counter was raised, so Cleanup runs only when there is an increment to
     // undo.
@@ -431,7 +431,7 @@ internal static unsafe void Initialize(b.LanguageSupport* self)
     RuntimeHelpers.PrepareConstrainedRegions();
     try
     {
-        Module.SetStringRoot((f*) self, "The C++ module failed to load.\n");
+        Module.SetStringRoot((StringRoot*) self, "The C++ module failed to load.\n");
         RuntimeHelpers.PrepareConstrainedRegions();
         // The increment sits in a finally block so that it cannot be cut off part way through.
         try
@@ -439,39 +439,39 @@ internal static unsafe void Initialize(b.LanguageSupport* self)
         }
         finally
         {
-            Interlocked.Increment(ref Module.fm);
+            Interlocked.Increment(ref Module.domainCount);
             stateChanged = true;
         }
         // If this throws, the handlers below undo the increment and report the stored message.
-        Module.ne(self);
+        Module.InitializeDomain(self);
     }
     catch (System.Exception ex)
     {
         if (stateChanged)
             Module.Cleanup(self, ex);
-        Module.ThrowModuleLoadException(Module.GetStringRoot((f*) self), ex);
+        Module.ThrowModuleLoadException(Module.GetStringRoot((StringRoot*) self), ex);
     }
     catch
     {
         if (stateChanged)
             Module.Cleanup(self, (Exception) null);
-        Module.ThrowModuleLoadException(Module.GetStringRoot((f*) self), (Exception) null);
+        Module.ThrowModuleLoadException(Module.GetStringRoot((StringRoot*) self), (Exception) null);
     }
 }
 
-internal static unsafe b.LanguageSupport* ConstructLanguageSupport(b.LanguageSupport* self)
+internal static unsafe CrtImplementationDetails.LanguageSupport* ConstructLanguageSupport(CrtImplementationDetails.LanguageSupport* self)
 {
-    Module.ConstructStringRoot((f*) self);
+    Module.ConstructStringRoot((StringRoot*) self);
     return self;
 }
 
-internal static unsafe void DestructLanguageSupport(b.LanguageSupport* self)
+internal static unsafe void DestructLanguageSupport(CrtImplementationDetails.LanguageSupport* self)
 {
-    Module.DestructStringRoot((f*) self);
+    Module.DestructStringRoot((StringRoot*) self);
 }
 
 [System.Diagnostics.DebuggerStepThrough]
-internal static unsafe f* ConstructStringRoot(f* self)
+internal static unsafe StringRoot* ConstructStringRoot(StringRoot* self)
 {
     // The handle starts with a null target; SetStringRoot fills it later. The field is 32 bits, so
     // the handle is cut to int.
@@ -481,7 +481,7 @@ internal static unsafe f* ConstructStringRoot(f* self)
 }
 
 [System.Diagnostics.DebuggerStepThrough]
-internal static unsafe void DestructStringRoot(f* self)
+internal static unsafe void DestructStringRoot(StringRoot* self)
 {
     // The handle must have been made by ConstructStringRoot; the field is zeroed once it is freed.
     IntPtr handle = new IntPtr(*((int*) self));
@@ -491,7 +491,7 @@ internal static unsafe void DestructStringRoot(f* self)
 }
 
 [System.Diagnostics.DebuggerStepThrough]
-internal static unsafe f* SetStringRoot(f* self, string s)
+internal static unsafe StringRoot* SetStringRoot(StringRoot* self, string s)
 {
     IntPtr handle = new IntPtr(*((int*) self));
     GCHandle gcHandle = (GCHandle) handle;
@@ -499,7 +499,7 @@ internal static unsafe f* SetStringRoot(f* self, string s)
     return self;
 }
 
-internal static unsafe string GetStringRoot(f* self)
+internal static unsafe string GetStringRoot(StringRoot* self)
 {
     IntPtr handle = new IntPtr(*((int*) self));
     GCHandle gcHandle = (GCHandle) handle;
@@ -508,7 +508,7 @@ internal static unsafe string GetStringRoot(f* self)
 
 internal static unsafe void RegisterExitCallback()
 {
-    Module._atexit_m_appdomain(&nx);
+    Module._atexit_m_appdomain(&ReleaseObjectRoot);
 }
 
 [System.Diagnostics.DebuggerStepThrough]
@@ -516,9 +516,9 @@ internal static unsafe void RegisterExitCallback()
 internal static bool EnsureAtExitReady()
 {
     // Tries the setup once if it is not ready, then reports whether it is ready now.
-    if (!Module.nt())
-        Module.ns();
-    return Module.nt();
+    if (!Module.IsAtExitReady())
+        Module.CreateExitListLock();
+    return Module.IsAtExitReady();
 }
 
 [System.Diagnostics.DebuggerStepThrough]
@@ -532,10 +532,10 @@ internal static unsafe int _initatexit_m()
         IntPtr allocated = Marshal.AllocHGlobal(128);
 
         // Begin and end start equal, so the list is empty; both are stored encoded.
-        gb = (delegate*<void>*) Module._encode_pointer(allocated.ToPointer());
-        gc = gb;
+        __onexitbegin_m = (delegate*<void>*) Module._encode_pointer(allocated.ToPointer());
+        __onexitend_m = __onexitbegin_m;
 
-        ga = 32;
+        __exit_list_size_m = 32;
 
         ret = 1;
     }
@@ -562,14 +562,14 @@ internal static unsafe int _initatexit_app_domain()
 }
 
 [System.Diagnostics.DebuggerStepThrough]
-internal static unsafe void ConstructObjectRoot(b.j* self, object value)
+internal static unsafe void ConstructObjectRoot(CrtImplementationDetails.ObjectRoot* self, object value)
 {
     *((int*) self) = 0;
-    Module.of(self, value);
+    Module.AllocateObjectRoot(self, value);
 }
 
 [System.Diagnostics.DebuggerStepThrough]
-internal static unsafe System.ValueType GetObjectRootValue(b.j* self)
+internal static unsafe System.ValueType GetObjectRootValue(CrtImplementationDetails.ObjectRoot* self)
 {
     uint pointer = (uint) (*((int*) self));
     // A zero slot means no handle, and the method returns null.
@@ -584,7 +584,7 @@ internal static unsafe System.ValueType GetObjectRootValue(b.j* self)
 [System.Diagnostics.DebuggerStepThrough]
 internal static ModuleHandle GetThisModuleHandle()
 {
-    return typeof(b.ThisModule).Module.ModuleHandle;
+    return typeof(CrtImplementationDetails.ThisModule).Module.ModuleHandle;
 }
 
 [System.Diagnostics.DebuggerStepThrough]

@@ -5,7 +5,7 @@ using System;
 using System.Runtime.InteropServices;
 using System.Threading;
 
-namespace b
+namespace CrtImplementationDetails
 {
     internal static class Progress
     {
@@ -19,12 +19,12 @@ namespace b
     /// An object root: a 4-byte slot holding a GCHandle.
     /// </summary>
     [StructLayout(LayoutKind.Sequential, Size = 4)]
-    internal struct j
+    internal struct ObjectRoot
     {
     }
 
     /// <summary>
-    /// Begins with an f, the string root that holds the message of a failed start-up.
+    /// Begins with a StringRoot, which holds the message of a failed start-up.
     /// </summary>
     [StructLayout(LayoutKind.Sequential, Size = 4)]
     internal struct LanguageSupport
@@ -79,7 +79,7 @@ namespace std
 /// A string root: a 4-byte slot holding a GCHandle.
 /// </summary>
 [StructLayout(LayoutKind.Sequential, Size = 4)]
-internal struct f
+internal struct StringRoot
 {
 }
 
@@ -147,34 +147,33 @@ internal static uint __native_dllmain_reason = uint.MaxValue;
 internal static uint __native_vcclrit_reason = uint.MaxValue;
 
 /// <summary>
-/// The default domain's flags: fj, per-process initializers done; fl, native initializers done; fu,
-/// the native C runtime was started here and _cexit must end it; fk, the default domain needs
-/// uninitializing.
+/// The default domain's flags. nativeRuntimeStarted: the native C runtime was started here and
+/// _cexit must end it; defaultDomainInitialized: the default domain needs uninitializing.
 /// </summary>
-internal static bool fj;
+internal static bool perProcessInitialized;
 
-internal static bool fl;
+internal static bool nativeInitialized;
 
-internal static bool fu;
+internal static bool nativeRuntimeStarted;
 
-internal static bool fk;
+internal static bool defaultDomainInitialized;
 
 /// <summary>
 /// The count of initialized domains.
 /// </summary>
-internal static int fm;
+internal static int domainCount;
 
 /// <summary>
 /// The process-wide exit list: its size, and its begin and end, encoded by _encode_pointer.
 /// </summary>
-internal static uint ga;
+internal static uint __exit_list_size_m;
 
-internal static delegate*<void>* gb;
+internal static delegate*<void>* __onexitbegin_m;
 
-internal static delegate*<void>* gc;
+internal static delegate*<void>* __onexitend_m;
 
 /// <summary>
-/// The lock of both exit lists; see nt and ns.
+/// The lock of both exit lists; see IsAtExitReady and CreateExitListLock.
 /// </summary>
 internal static object __exit_list_lock;
 
@@ -183,7 +182,7 @@ internal static object __exit_list_lock;
 /// </summary>
 static unsafe Module()
 {
-    b.LanguageSupport languageSupport;
+    CrtImplementationDetails.LanguageSupport languageSupport;
     Module.ConstructLanguageSupport(&languageSupport);
     try
     {
@@ -199,7 +198,7 @@ static unsafe Module()
 /// This managed part has no per-process initializers of its own.
 /// </summary>
 [return: MarshalAs(UnmanagedType.U1)]
-internal static bool mm()
+internal static bool HasPerProcessInitializers()
 {
     return false;
 }
@@ -208,12 +207,12 @@ internal static bool mm()
 /// The native half has its C runtime to start, once a process.
 /// </summary>
 [return: MarshalAs(UnmanagedType.U1)]
-internal static bool mn()
+internal static bool HasNativeInitializers()
 {
     return true;
 }
 
-internal static unsafe void ne(b.LanguageSupport* self)
+internal static unsafe void InitializeDomain(CrtImplementationDetails.LanguageSupport* self)
 {
     Module.domainFlag = AppDomain.CurrentDomain.IsDefaultAppDomain();
     if (Module.domainFlag)
@@ -222,35 +221,35 @@ internal static unsafe void ne(b.LanguageSupport* self)
     Module.RegisterDomainUnload(self);
 }
 
-internal static void mq()
+internal static void InitializeNative()
 {
     // The native initializers are the native half's own; the stand-in of that half has none to run,
     // so only the state moves on.
     if (Module.NeedsInitialization())
     {
-        Module.fl = true;
-        Module.fu = true;
+        Module.nativeInitialized = true;
+        Module.nativeRuntimeStarted = true;
         Module.__native_startup_state = 2;
     }
-    Module.fk = true;
+    Module.defaultDomainInitialized = true;
 }
 
-internal static unsafe void nh()
+internal static unsafe void UninitializeDefaultDomainIfNeeded()
 {
     if (Module.NeedsUninitialization())
     {
         Module.UninitializeDefaultDomain(null);
-        Module.fk = false;
+        Module.defaultDomainInitialized = false;
     }
 }
 
 [return: MarshalAs(UnmanagedType.U1)]
-internal static bool nt()
+internal static bool IsAtExitReady()
 {
     return Module.__exit_list_lock != null;
 }
 
-internal static void ns()
+internal static void CreateExitListLock()
 {
     Interlocked.CompareExchange(ref Module.__exit_list_lock, new object(), null);
 }
@@ -278,9 +277,9 @@ internal static unsafe int _atexit_m_appdomain(delegate*<void> function)
 /// <summary>
 /// Releases the global objectRoot, the one thing here that needs releasing when the domain exits.
 /// </summary>
-internal static unsafe void nx()
+internal static unsafe void ReleaseObjectRoot()
 {
-    fixed (b.j* root = &Module.objectRoot)
+    fixed (CrtImplementationDetails.ObjectRoot* root = &Module.objectRoot)
     {
         if (*((int*) root) != 0)
         {
@@ -305,14 +304,14 @@ internal static unsafe void _app_exit_callback()
 
 internal static unsafe void _exit_callback()
 {
-    if (Module.ga == 0)
+    if (Module.__exit_list_size_m == 0)
         return;
     lock (Module.__exit_list_lock)
     {
-        Module.RunExitList(Module.gb, Module.gc);
-        Module.gb = null;
-        Module.gc = null;
-        Module.ga = 0;
+        Module.RunExitList(Module.__onexitbegin_m, Module.__onexitend_m);
+        Module.__onexitbegin_m = null;
+        Module.__onexitend_m = null;
+        Module.__exit_list_size_m = 0;
     }
 }
 
@@ -334,7 +333,7 @@ internal static unsafe void RunExitList(delegate*<void>* encodedBegin, delegate*
     }
 }
 
-internal static unsafe void of(b.j* self, object value)
+internal static unsafe void AllocateObjectRoot(CrtImplementationDetails.ObjectRoot* self, object value)
 {
     IntPtr handle = (IntPtr) GCHandle.Alloc(value);
     *((int*) self) = (int) handle.ToPointer();

@@ -159,10 +159,10 @@ public unsafe class PartTests
     public void StartsUpAsTheModule()
     {
         Assert.Equal(1, Module.initialized);
-        Assert.Equal(1, Module.fm);
+        Assert.Equal(1, Module.domainCount);
         Assert.True(Module.IsSafeForManagedCode());
 
-        b.j root;
+        CrtImplementationDetails.ObjectRoot root;
         Module.ConstructObjectRoot(&root, 42);
         Assert.Equal(42, Module.GetObjectRootValue(&root));
     }
