@@ -235,27 +235,27 @@ static extern void wr(VALNEVIAException* self);
 internal static bool IsInDllMain()
 {
     // uint.MaxValue means no DllMain call is in progress.
-    return (__native_dllmain_reason != uint.MaxValue) ? true : false;
+    return __native_dllmain_reason != uint.MaxValue;
 }
 
 [return: MarshalAs(UnmanagedType.U1)]
 internal static bool IsInProcessAttach()
 {
     // Reason 1 means process attach.
-    return (__native_dllmain_reason == 1) ? true : false;
+    return __native_dllmain_reason == 1;
 }
 
 [return: MarshalAs(UnmanagedType.U1)]
 internal static bool IsInProcessDetach()
 {
     // Reason 0 means process detach.
-    return (__native_dllmain_reason == 0) ? true : false;
+    return __native_dllmain_reason == 0;
 }
 
 [return: MarshalAs(UnmanagedType.U1)]
 internal static bool IsInVcclrit()
 {
-    return (__native_vcclrit_reason != uint.MaxValue) ? true : false;
+    return __native_vcclrit_reason != uint.MaxValue;
 }
 
 /// <summary>
@@ -403,7 +403,7 @@ internal static unsafe void Cleanup(CrtImplementationDetails.LanguageSupport* se
     {
         // Decrements the same counter Initialize raised, and runs the final step only on the last
         // reference.
-        bool exiting = (Interlocked.Decrement(ref Module.domainCount) == 0) ? true : false;
+        bool exiting = Interlocked.Decrement(ref Module.domainCount) == 0;
         Module.UninitializeAppDomain();
         if (exiting)
             Module.UninitializeDefaultDomainIfNeeded();
@@ -415,7 +415,7 @@ internal static unsafe void Cleanup(CrtImplementationDetails.LanguageSupport* se
     }
     catch
     {
-        Module.ThrowNestedModuleLoadException(innerException, (Exception) null);
+        Module.ThrowNestedModuleLoadException(innerException, null);
     }
 }
 
@@ -454,8 +454,8 @@ internal static unsafe void Initialize(CrtImplementationDetails.LanguageSupport*
     catch
     {
         if (stateChanged)
-            Module.Cleanup(self, (Exception) null);
-        Module.ThrowModuleLoadException(Module.GetStringRoot((StringRoot*) self), (Exception) null);
+            Module.Cleanup(self, null);
+        Module.ThrowModuleLoadException(Module.GetStringRoot((StringRoot*) self), null);
     }
 }
 
